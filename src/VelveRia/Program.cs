@@ -52,12 +52,12 @@ namespace VelveRia
 
         public static string ProcessMessage(JObject data)
         {
-            return data["tag"].Value<string>();
+            return data["tag"]?.Value<string>();
         }
 
         public static string ProcessEncoding(JObject data)
         {
-            return data["base_encoding"].Value<string>();
+            return data["base_encoding"]?.Value<string>();
         }
 
         public static JObject Read()
