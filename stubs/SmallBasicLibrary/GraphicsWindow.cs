@@ -23,7 +23,6 @@ namespace Microsoft.SmallBasic.Library
 
 		public static Primitive Width
 		{
-			get { return Ask(() => Window.Value.ClientSize.Width); }
 			set { Ui(() => Window.Value.ClientSize = new Size((int)value.Number, Window.Value.ClientSize.Height)); }
 		}
 

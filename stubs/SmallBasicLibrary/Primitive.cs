@@ -25,12 +25,12 @@ namespace Microsoft.SmallBasic.Library
 
 		private static Primitive Of(bool value) => value ? "True" : "False";
 
-		private bool IsNumber => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+		private bool IsNumber(out double number) => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
 
-		internal double Number => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : 0;
+		internal double Number => IsNumber(out double number) ? number : 0;
 
 		// A number is an index by its value, so 2 made by += and by Math.Floor find the same entry.
-		private string Key => IsNumber ? ((Primitive)Number).text : ToString();
+		private string Key => IsNumber(out double number) ? ((Primitive)number).text : ToString();
 
 		public override string ToString() => text ?? "";
 
@@ -52,7 +52,7 @@ namespace Microsoft.SmallBasic.Library
 
 		public static Primitive operator >=(Primitive a, Primitive b) => Of(a.Number >= b.Number);
 
-		public static Primitive operator ==(Primitive a, Primitive b) => Of(a.IsNumber && b.IsNumber ? a.Number == b.Number : string.Equals(a.ToString(), b.ToString(), StringComparison.OrdinalIgnoreCase));
+		public static Primitive operator ==(Primitive a, Primitive b) => Of(a.IsNumber(out double x) && b.IsNumber(out double y) ? x == y : string.Equals(a.ToString(), b.ToString(), StringComparison.OrdinalIgnoreCase));
 
 		public static Primitive operator !=(Primitive a, Primitive b) => Of(!ConvertToBoolean(a == b));
 
