@@ -18,8 +18,9 @@ namespace Tests
             File.Delete(tagFile);
         }
 
-        // Runs the host as the browser does: one framed message in, every framed answer out.
-        private List<string> Run(string message, string readers = "1")
+        // Runs the host as the browser does: one framed message in, every framed answer out. The
+        // browser may keep the input open while the host works; a read waits for its end.
+        private List<string> Run(string message, string readers = "1", bool keepInputOpen = false)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelveRia.exe"))
             {
@@ -35,8 +36,12 @@ namespace Tests
                 Stream stdin = host.StandardInput.BaseStream;
                 stdin.Write(BitConverter.GetBytes(body.Length), 0, 4);
                 stdin.Write(body, 0, body.Length);
-                stdin.Close();
-                Assert.True(host.WaitForExit(20000), "the host did not end");
+                if (!keepInputOpen)
+                    stdin.Close();
+                bool ended = host.WaitForExit(20000);
+                if (!ended)
+                    host.Kill();
+                Assert.True(ended, "the host did not end");
                 MemoryStream output = new MemoryStream();
                 host.StandardOutput.BaseStream.CopyTo(output);
                 byte[] bytes = output.ToArray();
@@ -70,6 +75,9 @@ namespace Tests
             Assert.Equal(new[] { "There is more than one reader. Please disconnect one.", "AB" }, Run("{\"tag\":\"AB\"}", "2"));
             Assert.Equal(new[] { "Tag value must be valid HEX. Input valid HEX or change base encoding type.", "XYZ" },
                 Run("{\"tag\":\"XYZ\",\"base_encoding\":\"HEXIDECIMAL\"}"));
+            // The length is in bytes, and "é" takes two of them.
+            Assert.Equal(new[] { "Tag value must be valid HEX. Input valid HEX or change base encoding type.", "\u00e9" },
+                Run("{\"tag\":\"\u00e9\",\"base_encoding\":\"HEXIDECIMAL\"}", keepInputOpen: true));
             Assert.False(File.Exists(tagFile));
             // No tag in the message means a read, and the reader has no tag in its field.
             Assert.Equal(new[] { "Could not find a tag.", "" }, Run("{}"));

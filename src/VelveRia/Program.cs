@@ -79,17 +79,23 @@ namespace VelveRia
             }
 
             StringBuilder message = new StringBuilder();
-            // Chars are read in chunks of at most 1024. The loop stops at the declared length or
-            // at end of stream.
+            // Chars are read in chunks of at most 1024. The loop stops once the declared length in
+            // UTF-8 bytes has arrived, or at end of stream.
             char[] buffer = new char[Math.Min(length, bytes.Length)];
+            // Counted by encoding the chars again; the encoder keeps a surrogate pair that is split
+            // between two chunks whole.
+            Encoder utf8 = Encoding.UTF8.GetEncoder();
+            byte[] encoded = new byte[Encoding.UTF8.GetMaxByteCount(buffer.Length)];
+            int received = 0;
             using (StreamReader reader = new StreamReader(stdin))
             {
                 int read;
                 //read the message according to the length we got before, growing only as data arrives
-                while (message.Length < length &&
-                       (read = reader.Read(buffer, 0, Math.Min(buffer.Length, length - message.Length))) > 0)
+                while (received < length &&
+                       (read = reader.Read(buffer, 0, Math.Min(buffer.Length, length - received))) > 0)
                 {
                     message.Append(buffer, 0, read);
+                    received += utf8.GetBytes(buffer, 0, read, encoded, 0, false);
                 }
             }
 
