@@ -78,6 +78,9 @@ namespace Tests
             // The length is in bytes, and "é" takes two of them.
             Assert.Equal(new[] { "Tag value must be valid HEX. Input valid HEX or change base encoding type.", "\u00e9" },
                 Run("{\"tag\":\"\u00e9\",\"base_encoding\":\"HEXIDECIMAL\"}", keepInputOpen: true));
+            List<string> answers = Run("{\"tag\":\"!!\"}");
+            Assert.StartsWith("System.FormatException", answers[0]);
+            Assert.Equal("!!", answers[1]);
             Assert.False(File.Exists(tagFile));
             // No tag in the message means a read, and the reader has no tag in its field.
             Assert.Equal(new[] { "Could not find a tag.", "" }, Run("{}"));

@@ -145,12 +145,21 @@ namespace VelveRia
                 {
                     mReader.Open(readers[0]);
                     // Sixteen base64 characters decode to 12 bytes, the same size as the hex path.
-                    // Unlike the hex path, this one has no try/finally, so a decode failure
-                    // escapes before Close.
+                    // As there, a failure is reported as text and the reader is still closed.
                     tag = zeroFillString(tag, 16);
-                    data = Convert.FromBase64String(tag);
-                    mReader.WriteTag(10, 10, 10, data, true);
-                    mReader.Close();
+                    try
+                    {
+                        data = Convert.FromBase64String(tag);
+                        mReader.WriteTag(10, 10, 10, data, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Program.WriteToNative((ex.GetBaseException().ToString()));
+                    }
+                    finally
+                    {
+                        mReader.Close();
+                    }
                 }
             }
             return;
