@@ -20,7 +20,7 @@ namespace Tests
 
         // Runs the host as the browser does: one framed message in, every framed answer out. The
         // browser may keep the input open while the host works; a read waits for its end.
-        private List<string> Run(string message, string readers = "1", bool keepInputOpen = false)
+        private List<string> Run(string message, string readers = "1", string delay = "10", bool keepInputOpen = false)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelveRia.exe"))
             {
@@ -30,6 +30,7 @@ namespace Tests
             };
             start.EnvironmentVariables["TORROREX_TAG"] = tagFile;
             start.EnvironmentVariables["TORROREX_READERS"] = readers;
+            start.EnvironmentVariables["TORROREX_DELAY"] = delay;
             using (Process host = Process.Start(start))
             {
                 byte[] body = Encoding.UTF8.GetBytes(message);
@@ -58,6 +59,9 @@ namespace Tests
             Assert.Equal(new[] { "ABC" }, Run("{\"tag\":\"ABC\",\"base_encoding\":\"HEXIDECIMAL\"}"));
             Assert.Equal(12, File.ReadAllBytes(tagFile).Length);
             Assert.Equal(new[] { "000000000000000000000ABC" }, Run("{\"tag\":\"read\",\"base_encoding\":\"hexidecimal\"}"));
+            // A reader that answers at once, or later than 100 ms, is heard too.
+            Assert.Equal(new[] { "000000000000000000000ABC" }, Run("{\"tag\":\"read\",\"base_encoding\":\"HEXIDECIMAL\"}", delay: "0"));
+            Assert.Equal(new[] { "000000000000000000000ABC" }, Run("{\"tag\":\"read\",\"base_encoding\":\"HEXIDECIMAL\"}", delay: "300"));
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace VelveRia
     {
         private static string tagValue = ""; 
         private static string encoding = "BASE64";
+        private static readonly System.Threading.ManualResetEvent answered = new System.Threading.ManualResetEvent(false);
 
         public static void Read()
         {
@@ -39,12 +40,13 @@ namespace VelveRia
             {
                 EReader mReader = new EReader();
                 mReader.Open(readers[0]);
-                mReader.ReadTag();
-                // The handler is attached only after ReadTag is issued, and the result is sent
-                // after a fixed 100 ms sleep. If no response has set tagValue by then, the
-                // previous value (empty on first use) is sent.
+                // The handler is attached before ReadTag is issued, and the result is sent once the
+                // reader has answered, or after 5 s without an answer. If no response has set
+                // tagValue by then, the previous value (empty on first use) is sent.
                 mReader.ReaderResponse += new dlReaderResponse(mReader_ReaderResponse);
-                System.Threading.Thread.Sleep(100);
+                answered.Reset();
+                mReader.ReadTag();
+                answered.WaitOne(5000);
                 mReader.Close();
                 Program.WriteToNative((tagValue));
             }
@@ -84,6 +86,7 @@ namespace VelveRia
             }
             else
                 Program.WriteToNative(("Could not find a tag."));
+            answered.Set();
         }
 
         public static void Write(string tag)

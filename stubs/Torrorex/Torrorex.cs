@@ -1,7 +1,8 @@
 // A stand-in for the Torrorex reader SDK and its reader device, which can't be had here: only
 // what VelveRia calls. TORROREX_READERS sets how many readers are connected (default 1), and the
 // tag in the reader's field is the file TORROREX_TAG (default torrorex-tag.bin in the temp
-// folder); no file means no tag.
+// folder); no file means no tag. TORROREX_DELAY sets how many milliseconds the reader takes to
+// answer a read (default 10); 0 answers at once, before ReadTag returns.
 using System;
 using System.IO;
 using System.Threading;
@@ -63,13 +64,15 @@ namespace Torrorex.Reader
                 open = false;
         }
 
-        // Answers as the device does: a few milliseconds later, on another thread.
+        // Answers as the device does, on another thread after TORROREX_DELAY ms, or at once.
         public void ReadTag()
         {
             string file = TagFile;
-            new Thread(() =>
+            int delay;
+            if (!int.TryParse(Environment.GetEnvironmentVariable("TORROREX_DELAY"), out delay))
+                delay = 10;
+            Action answer = () =>
             {
-                Thread.Sleep(10);
                 ReadTagResponse tag = new ReadTagResponse { Decode = ReadTagResponse.TagDecode.NoTag };
                 if (File.Exists(file))
                 {
@@ -79,7 +82,11 @@ namespace Torrorex.Reader
                 lock (this)
                     if (open && ReaderResponse != null)
                         ReaderResponse(new Response { ResponseCode = CommandCode.Read, CommandSpecificResponse = tag });
-            }) { IsBackground = true }.Start();
+            };
+            if (delay <= 0)
+                answer();
+            else
+                new Thread(() => { Thread.Sleep(delay); answer(); }) { IsBackground = true }.Start();
         }
 
         // The arguments other than data are device settings that the stand-in has no use for.
