@@ -30,11 +30,11 @@ namespace VelveRia
             int[] readers = Utility.GetConnectedReaders();
             if (readers.Length<=0)
             {
-                Program.WriteToNative(("There are no readers."));
+                Program.WriteToNative("There are no readers.");
             }
             else if (readers.Length > 1)
             {
-                Program.WriteToNative(("There is more than one reader. Please disconnect one."));
+                Program.WriteToNative("There is more than one reader. Please disconnect one.");
             }
             else
             {
@@ -48,7 +48,7 @@ namespace VelveRia
                 mReader.ReadTag();
                 answered.WaitOne(5000);
                 mReader.Close();
-                Program.WriteToNative((tagValue));
+                Program.WriteToNative(tagValue);
             }
             // Blocks until a character or end of input arrives on stdin before the call returns.
             Console.Read();
@@ -74,18 +74,18 @@ namespace VelveRia
                         }
                         else
                         {
-                            value = Convert.ToBase64String((TagResponse.TagData));
+                            value = Convert.ToBase64String(TagResponse.TagData);
                         }
                         tagValue = value;
                     }
                     else
-                        Program.WriteToNative(("Could not find a tag."));
+                        Program.WriteToNative("Could not find a tag.");
                 }
                 else
-                    Program.WriteToNative(("Could not find a tag."));
+                    Program.WriteToNative("Could not find a tag.");
             }
             else
-                Program.WriteToNative(("Could not find a tag."));
+                Program.WriteToNative("Could not find a tag.");
             answered.Set();
         }
 
@@ -102,11 +102,11 @@ namespace VelveRia
             int[] readers = Utility.GetConnectedReaders();
             if (readers.Length <= 0)
             {
-                Program.WriteToNative(("There are no readers."));
+                Program.WriteToNative("There are no readers.");
             }
             else if (readers.Length > 1)
             {
-                Program.WriteToNative(("There is more than one reader. Please disconnect one."));
+                Program.WriteToNative("There is more than one reader. Please disconnect one.");
             }
             else
             {
@@ -131,7 +131,7 @@ namespace VelveRia
                         {
                             // Any failure is reported as text, and the finally block still closes
                             // the reader.
-                            Program.WriteToNative((ex.GetBaseException().ToString()));
+                            Program.WriteToNative(ex.GetBaseException().ToString());
                         }
                         finally
                         {
@@ -140,7 +140,7 @@ namespace VelveRia
                     }
                     else
                     {
-                        Program.WriteToNative(("Tag value must be valid HEX. Input valid HEX or change base encoding type."));
+                        Program.WriteToNative("Tag value must be valid HEX. Input valid HEX or change base encoding type.");
                     }
 
                 }
@@ -157,7 +157,7 @@ namespace VelveRia
                     }
                     catch (Exception ex)
                     {
-                        Program.WriteToNative((ex.GetBaseException().ToString()));
+                        Program.WriteToNative(ex.GetBaseException().ToString());
                     }
                     finally
                     {
@@ -165,7 +165,6 @@ namespace VelveRia
                     }
                 }
             }
-            return;
         }
 
         /// <summary>
@@ -237,7 +236,7 @@ namespace VelveRia
 
         public static int GetHexVal(char hex)
         {
-            int val = (int)hex;
+            int val = hex;
             //For uppercase A-F letters:
             return val - (val < 58 ? 48 : 55);
         }
