@@ -1,10 +1,8 @@
-using Torrorex;
 using System;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using VelveRia;
 
 namespace VelveRia
 {
@@ -24,7 +22,7 @@ namespace VelveRia
                 var enc = ProcessEncoding(data);
                 // Anything other than "HEXIDECIMAL" (ignoring case), including a missing or empty
                 // value, becomes "BASE64".
-                base_encoding = !(string.IsNullOrEmpty(enc) || !enc.ToUpper().Equals("HEXIDECIMAL")) ? "HEXIDECIMAL" : "BASE64";
+                base_encoding = !string.IsNullOrEmpty(enc) && enc.ToUpper().Equals("HEXIDECIMAL") ? "HEXIDECIMAL" : "BASE64";
             } 
 
             if (!string.IsNullOrEmpty(tag))
@@ -33,19 +31,19 @@ namespace VelveRia
                 // treated as data to write, and the input is echoed back after the write.
                 if (!tag.ToLower().Equals("read"))
                 {
-                    VelveRia.Block.Write(tag, base_encoding);
+                    Block.Write(tag, base_encoding);
                     WriteToNative(tag);
                 }
                 else
                 {
-                   VelveRia.Block.Read(base_encoding);
+                   Block.Read(base_encoding);
                 }
 
             }
             else
             {
                 // An empty message, a zero length or a missing tag also triggers a read.
-                VelveRia.Block.Read(base_encoding);
+                Block.Read(base_encoding);
             }
         }
 
@@ -65,7 +63,7 @@ namespace VelveRia
             Stream stdin = Console.OpenStandardInput();
 
             int length = 0;
-            byte[] bytes = new byte[1024]; ;
+            byte[] bytes = new byte[1024];
 
             // The 4-byte length prefix is in native byte order. BitConverter reads it the same way
             // on this platform.
@@ -112,10 +110,7 @@ namespace VelveRia
             // Every reply is wrapped as {"response": data}.
             JObject response = new JObject { ["response"] = data };
 
-            var value = response.ToString();
-
-
-            byte[] bytes = Encoding.UTF8.GetBytes((value));
+            byte[] bytes = Encoding.UTF8.GetBytes(response.ToString());
 
             WriteToStandardOutput(bytes);
         }
