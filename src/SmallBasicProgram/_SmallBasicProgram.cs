@@ -1,4 +1,3 @@
-#pragma warning disable 109
 using Microsoft.SmallBasic.Library;
 using Microsoft.SmallBasic.Library.Internal;
 internal sealed class _SmallBasicProgram
@@ -70,9 +69,9 @@ internal sealed class _SmallBasicProgram
 						// x (0..9) and c is the row index along y (0..8), so 90 bricks in all.
 						// Each brick is drawn 2 pixels smaller than its 64x24 cell and offset by
 						// 1, leaving a gap.
-						box = Primitive.SetArrayValue(Primitive.SetArrayValue(Shapes.AddRectangle(box_width - (Primitive)"2", box_height - (Primitive)"2"), Primitive.GetArrayValue((Primitive)box, r), c), box, r);
-						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"True", Primitive.GetArrayValue((Primitive)boxenable, r), c), boxenable, r);
-						Shapes.Move(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)box, r), c), r * box_width + (Primitive)"1", c * box_height + (Primitive)"1");
+						box = Primitive.SetArrayValue(Primitive.SetArrayValue(Shapes.AddRectangle(box_width - (Primitive)"2", box_height - (Primitive)"2"), Primitive.GetArrayValue(box, r), c), box, r);
+						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"True", Primitive.GetArrayValue(boxenable, r), c), boxenable, r);
+						Shapes.Move(Primitive.GetArrayValue(Primitive.GetArrayValue(box, r), c), r * box_width + (Primitive)"1", c * box_height + (Primitive)"1");
 						boxcount += (Primitive)"1";
 						c += (Primitive)"1";
 					}
@@ -173,54 +172,54 @@ internal sealed class _SmallBasicProgram
 					// xcrash and ycrash tally which corners hit live bricks. With two side-by-side
 					// corners hit, xcrash cancels to 0 and only y bounces. With two stacked
 					// corners hit, ycrash cancels and only x bounces. A single corner flips both.
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex1), yindex1)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex1), yindex1)))
 					{
 						xcrash = (Primitive)"1";
 						ycrash = (Primitive)"1";
 					}
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex2), yindex1)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex2), yindex1)))
 					{
 						xcrash -= (Primitive)"1";
 						ycrash += (Primitive)"1";
 					}
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex1), yindex2)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex1), yindex2)))
 					{
 						xcrash += (Primitive)"1";
 						ycrash -= (Primitive)"1";
 					}
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex2), yindex2)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex2), yindex2)))
 					{
 						xcrash -= (Primitive)"1";
 						ycrash -= (Primitive)"1";
 					}
 					// Removal runs after all four corner tests so the bounce direction is decided
 					// from the grid as it was before this frame's hits.
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex1), yindex1)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex1), yindex1)))
 					{
 						Sound.PlayClick();
-						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue((Primitive)boxenable, xindex1), yindex1), boxenable, xindex1);
-						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)box, xindex1), yindex1));
+						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue(boxenable, xindex1), yindex1), boxenable, xindex1);
+						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue(box, xindex1), yindex1));
 						boxcount -= (Primitive)"1";
 					}
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex2), yindex1)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex2), yindex1)))
 					{
 						Sound.PlayClick();
-						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue((Primitive)boxenable, xindex2), yindex1), boxenable, xindex2);
-						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)box, xindex2), yindex1));
+						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue(boxenable, xindex2), yindex1), boxenable, xindex2);
+						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue(box, xindex2), yindex1));
 						boxcount -= (Primitive)"1";
 					}
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex1), yindex2)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex1), yindex2)))
 					{
 						Sound.PlayClick();
-						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue((Primitive)boxenable, xindex1), yindex2), boxenable, xindex1);
-						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)box, xindex1), yindex2));
+						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue(boxenable, xindex1), yindex2), boxenable, xindex1);
+						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue(box, xindex1), yindex2));
 						boxcount -= (Primitive)"1";
 					}
-					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)boxenable, xindex2), yindex2)))
+					if (Primitive.ConvertToBoolean(Primitive.GetArrayValue(Primitive.GetArrayValue(boxenable, xindex2), yindex2)))
 					{
 						Sound.PlayClick();
-						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue((Primitive)boxenable, xindex2), yindex2), boxenable, xindex2);
-						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue((Primitive)box, xindex2), yindex2));
+						boxenable = Primitive.SetArrayValue(Primitive.SetArrayValue((Primitive)"False", Primitive.GetArrayValue(boxenable, xindex2), yindex2), boxenable, xindex2);
+						Shapes.Remove(Primitive.GetArrayValue(Primitive.GetArrayValue(box, xindex2), yindex2));
 						boxcount -= (Primitive)"1";
 					}
 					// The win check comes before the bounce so the loop ends at once when the last
@@ -264,7 +263,7 @@ internal sealed class _SmallBasicProgram
 		paddlex = Mouse.MouseX;
 		// The paddle follows the mouse horizontally, centred on the pointer and pinned 12 pixels
 		// above the window bottom. This handler can fire before pad exists.
-		Shapes.Move((Primitive)pad, paddlex - padsize / (Primitive)"2", GraphicsWindow.Height - (Primitive)"12");
+		Shapes.Move(pad, paddlex - padsize / (Primitive)"2", GraphicsWindow.Height - (Primitive)"12");
 	}
 	internal static void onmouseup()
 	{
